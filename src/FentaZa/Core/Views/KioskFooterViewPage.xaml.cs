@@ -1,0 +1,58 @@
+using System;
+using CALTANOR.Entities;
+using CALTANOR.Entities.ValueObjects;
+using CALTANOR.Interfaces;
+using CALTANOR.Resx;
+using CALTANOR.Shared.Views;
+using FentaZa.Core.Utilities;
+using Shared;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using android = Android.App;
+using Android.Content;
+using Java.Security;
+using Device = Xamarin.Forms.Device;
+
+namespace FentaZa.Core.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class KioskFooterViewPage : ContentView
+    {
+        private static ILogger logger =
+            DependencyService.Get<ILogManager>().GetLogger("/Users/runner/work/1/s/FentaZa.Core/Views/KioskFooterViewPage.xaml.cs");
+
+        public string Version;
+        public KioskFooterViewPage()
+        {
+            InitializeComponent();
+            // Icons reflect the shared flags only at construction; later changes need explicit
+            // calls to the Change methods below.
+            ChangeWifiIcon(CALTANOR.Shared.App.isOnline);
+            ChangeSyncIcon(CALTANOR.Shared.App.IsSyncWorkers);
+            var context = Forms.Context;
+            lblVersion.Text = "Version " + CALTANOR.Shared.App.Version;
+        }
+
+        /// <summary>
+        /// True shows the connected icon, false the offline one; the XAML default is the offline
+        /// icon.
+        /// </summary>
+        public void ChangeWifiIcon(bool wifi)
+        {
+            if (wifi)
+                iconWifi.Source = "baseline_wifi_black_48.png"; 
+            else
+                iconWifi.Source = "baseline_wifi_off_black_48.png"; 
+        }
+        /// <summary>
+        /// True shows the active sync icon, false the disabled one.
+        /// </summary>
+        public void ChangeSyncIcon(bool sync)
+        {
+            if (sync)
+                iconSync.Source = "baseline_sync_black_48.png";
+            else
+                iconSync.Source = "baseline_sync_disabled_black_48.png";
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using CALTANOR.Entities.ValueObjects;
+using CALTANOR.Resx;
+using CALTANOR.Shared;
+using CALTANOR.Shared.Repositories;
+using FentaZa.Core.Utilities;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using AppResources = CALTANOR.Resx.AppResources;
+using CALTANOR.Shared.Views;
+
+namespace FentaZa.Core.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class KioskOnboardingErrorMessagePage : ContentPage
+    {
+        public KioskOnboardingErrorMessagePage(string message)
+        {
+            InitializeComponent();
+            // Tapping the about area shows the shared about text in an alert.
+            this.aboutList.GestureRecognizers.Add(new Xamarin.Forms.TapGestureRecognizer()
+            {
+                Command = new Xamarin.Forms.Command(() =>
+                    {
+                        DisplayAlert("About", CALTANOR.Shared.App.GetAboutInfo(), "Close");
+                    }
+                ),
+            });
+            // The message is shown as given; null leaves the label empty.
+            lblMessage.Text = message;
+        }
+    }
+}
