@@ -2,6 +2,8 @@ using Android.App;
 using CALTANOR.Interfaces;
 using CALTANOR.Shared.Views;
 
+[assembly: Xamarin.Forms.Dependency(typeof(CALTANOR.AndroidApp.CameraHelper))]
+
 namespace CALTANOR.AndroidApp
 {
     public class CameraHelper : ICameraHelper

@@ -1,7 +1,6 @@
 using CALTANOR.Data.SQLite;
 using CALTANOR.Entities;
 using CALTANOR.Entities.Enums;
-using CALTANOR.Entities.Types;
 using CALTANOR.Entities.ValueObjects;
 using CALTANOR.Interfaces;
 using CALTANOR.Shared;

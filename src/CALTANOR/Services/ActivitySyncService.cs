@@ -1,6 +1,5 @@
 using CALTANOR.Data.SQLite;
 using CALTANOR.Entities;
-using CALTANOR.Entities.Types;
 using CALTANOR.Entities.ValueObjects;
 using CALTANOR.Interfaces;
 using CALTANOR.Shared;
@@ -13,7 +12,6 @@ using Plugin.Connectivity;
 using RestSharp;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -147,7 +145,7 @@ namespace CALTANOR.Services
             }
         }
 
-        public async Task TriggerSyncData(Action action, Action loadIndication)
+        public async Task TriggerSyncData(Action action, Action loadIndication = null)
         {
             await App._SyncProcessSemaphore.WaitAsync();
             try

@@ -13,7 +13,6 @@ using CALTANOR.Entities.Enums;
 using FentaZa.Core.Interfaces.Services;
 using CALTANOR.Interfaces;
 using Xamarin.Forms;
-using FentaZa.Core.Utilities.Logging;
 using RestSharp.Serialization.Json;
 
 namespace CALTANOR.Services

@@ -2,18 +2,11 @@ using System;
 using System.Linq;
 using CALTANOR.Entities;
 using CALTANOR.Entities.ValueObjects;
-using CALTANOR.WebApi.Entities.Dtos.Job;
-using CALTANOR.WebApi.Entities.ViewModels;
-using CALTANOR.WebApi.Entities.ViewModels.ECageImage;
-using CALTANOR.WebApi.Entities.ViewModels.Site;
-using CALTANOR.WebApi.Entities.ViewModels.JobMeter;
-using CALTANOR.WebApi.Entities.ViewModels.JobRoute;
 using RestSharp;
 using Xamarin.Forms;
 using CALTANOR.Shared;
 using CALTANOR.Shared.Views;
 using FentaZa.Core.Interfaces.Services;
-using CALTANOR.Entities.ValueObjects.Domain;
 using FentaZa.Core.Utilities;
 using NLog;
 

@@ -9,8 +9,6 @@ using CALTANOR.Entities.Enums;
 using CALTANOR.Shared;
 using FentaZa.Core.Interfaces.Services;
 using FentaZa.Core.Utilities;
-using CALTANOR.Shared.Resources;
-using CALTANOR.Shared.Services;
 using System.Timers;
 using Java.Util;
 

@@ -3,7 +3,6 @@ using CALTANOR.Entities;
 using CALTANOR.Entities.ValueObjects;
 using CALTANOR.Interfaces;
 using CALTANOR.Services;
-using CALTANOR.Shared.Email;
 using CALTANOR.Shared.Views;
 using CALTANOR.Utilities;
 using Microsoft.AppCenter;

@@ -53,7 +53,7 @@ namespace CALTANOR.Utilities
                 {
                     // Page changes must run on the UI thread, and this continuation may not be on
                     // it.
-                    Device.BeginInvokeOnMainThread(() => Application.Current.MainPage = new NavigationPage(new CALTANOR.Shared.Views.KioskErrorScreen("Can not connect to devices")));
+                    Device.BeginInvokeOnMainThread(() => Application.Current.MainPage = new NavigationPage(new CALTANOR.Shared.Views.KioskErrorScreen("Can not connect to devices", true)));
                     times += 1;
                     ConnectToServerAsync(times);
                 }

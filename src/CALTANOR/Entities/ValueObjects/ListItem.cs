@@ -13,8 +13,8 @@ namespace CALTANOR.Entities.ValueObjects
         {
             get
             {
-                // Any Event other than Time_In is labeled OUT.
-                if (Event == (int) Enums.Event.Time_In)
+                // Any Event other than In is labeled OUT.
+                if (Event == (int) Enums.Event.In)
                 {
   
                     return L10N.Localize("IN");

@@ -1,11 +1,9 @@
 using System;
 using CALTANOR.Entities;
 using CALTANOR.Entities.ValueObjects;
-using CALTANOR.Entities.ValueObjects.ApplicationBoostServices;
 using CALTANOR.Interfaces;
 using CALTANOR.Services;
 using FentaZa.Core.Locale;
-using FentaZa.XamarinForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

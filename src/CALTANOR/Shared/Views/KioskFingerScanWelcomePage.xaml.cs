@@ -3,6 +3,7 @@ using System;
 using CALTANOR.Interfaces;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace CALTANOR.Shared.Views
 {

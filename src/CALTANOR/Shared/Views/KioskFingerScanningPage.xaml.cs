@@ -3,6 +3,7 @@ using System.Linq;
 using CALTANOR.Interfaces;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using FentaZa.Core.Locale;
 
 namespace CALTANOR.Shared.Views

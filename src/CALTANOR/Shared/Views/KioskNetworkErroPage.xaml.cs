@@ -1,5 +1,4 @@
 using System;
-using FentaZa.Core.Wrapper;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

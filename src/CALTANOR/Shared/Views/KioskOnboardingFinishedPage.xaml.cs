@@ -3,7 +3,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CALTANOR.Entities.ValueObjects;
-using FentaZa.Core.Wrapper;
 using CALTANOR.Interfaces;
 using CALTANOR.Services;
 

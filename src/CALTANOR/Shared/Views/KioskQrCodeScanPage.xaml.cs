@@ -6,7 +6,6 @@ using System.ComponentModel;
 using FentaZa.Core.Locale;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FentaZa.Core.Wrapper;
 using CALTANOR.Interfaces;
 using CALTANOR.Entities;
 

@@ -326,7 +326,7 @@ namespace CALTANOR.Shared.Views
 				{
 					App.DeviceService().DisableFingerPrint();
 					App.DeviceService().EnableRfid(false);
-					Application.Current.MainPage = new NavigationPage(new KioskAgreemnetPage());
+					Application.Current.MainPage = new NavigationPage(new KioskAgreemnetPage(0));
 				}
 			}) });
 		}
@@ -367,7 +367,7 @@ namespace CALTANOR.Shared.Views
 					App.DeviceService().EnableRfid(false);
 					Device.BeginInvokeOnMainThread(() =>
 					{
-						Application.Current.MainPage = new NavigationPage(new KioskAgreemnetPage());
+						Application.Current.MainPage = new NavigationPage(new KioskAgreemnetPage(0));
 					});
 				}
 				else

@@ -4,19 +4,12 @@ using Xamarin.Forms.Xaml;
 using FentaZa.Core.Entities;
 using System.Collections.ObjectModel;
 using FentaZa.Core.Interfaces.Services;
-using FentaZa.Core.Persistence;
-using FentaZa.Core.Enums;
 using FentaZa.Core.Services;
 using CALTANOR.Entities;
 using CALTANOR.Entities.Enums;
 using CALTANOR.Entities.ValueObjects;
-using FentaZa.AndroidApp;
 using CALTANOR.Interfaces;
-using FentaZa.Core.Services.Workers;
-using Plugin.CurrentActivity;
 using Android.Content.PM;
-using FentaZa.Core.Interfaces.Persistence;
-using FentaZa.Core.Services.Kiosk;
 
 namespace CALTANOR.Shared.Views
 {

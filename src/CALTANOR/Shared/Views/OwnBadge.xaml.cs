@@ -1,8 +1,6 @@
 using FentaZa.Core.Entities;
-using FentaZa.Core.Exceptions;
 using FentaZa.Core.Interfaces.Services;
 using FentaZa.Core.Locale;
-using FentaZa.Core.Persistence;
 using FentaZa.Core.Services;
 using CALTANOR.Interfaces;
 using Xamarin.Forms;
@@ -14,15 +12,11 @@ using System.Runtime.CompilerServices;
 using RestSharp.Extensions;
 using CALTANOR.Entities;
 using CALTANOR.Entities.Enums;
-using FentaZa.Core.Models;
 using Newtonsoft.Json;
 using System.Linq;
 using System;
 using System.Threading.Tasks;
 using System.ComponentModel;
-using FentaZa.Core.Services.Workers;
-using FentaZa.Core.Services.Kiosk;
-using FentaZa.Core.Services.Interfaces.Workers;
 
 namespace CALTANOR.Shared.Views
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CALTANOR.Library.Services;
-using CALTANOR.Library.ViewModels;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -14,6 +12,11 @@ namespace CALTANOR.Shared.Views
 
         bool kioskmode;
         Dictionary<string, string> appEndPoints;
+
+		public SettingPage()
+		{
+			InitializeComponent();
+		}
 
         private void OnButtonClicked(object sender, EventArgs e)
 		{

@@ -2,15 +2,12 @@ using System;
 using CALTANOR.Entities;
 using CALTANOR.Entities.ValueObjects;
 using CALTANOR.Interfaces;
-using CALTANOR.Resx;
 using CALTANOR.Shared.Views;
 using FentaZa.Core.Utilities;
-using Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using android = Android.App;
 using Android.Content;
-using Java.Security;
 using Device = Xamarin.Forms.Device;
 
 namespace FentaZa.Core.Views
@@ -27,10 +24,10 @@ namespace FentaZa.Core.Views
             InitializeComponent();
             // Icons reflect the shared flags only at construction; later changes need explicit
             // calls to the Change methods below.
-            ChangeWifiIcon(CALTANOR.Shared.App.isOnline);
-            ChangeSyncIcon(CALTANOR.Shared.App.IsSyncWorkers);
+            ChangeWifiIcon(global::CALTANOR.Shared.App.isOnline);
+            ChangeSyncIcon(global::CALTANOR.Shared.App.IsSyncWorkers);
             var context = Forms.Context;
-            lblVersion.Text = "Version " + CALTANOR.Shared.App.Version;
+            lblVersion.Text = "Version " + global::CALTANOR.Shared.App.Version;
         }
 
         /// <summary>

@@ -1,11 +1,8 @@
 using CALTANOR.Entities.ValueObjects;
-using CALTANOR.Resx;
 using CALTANOR.Shared;
-using CALTANOR.Shared.Repositories;
 using FentaZa.Core.Utilities;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using AppResources = CALTANOR.Resx.AppResources;
 using CALTANOR.Shared.Views;
 
 namespace FentaZa.Core.Views
@@ -21,7 +18,7 @@ namespace FentaZa.Core.Views
             {
                 Command = new Xamarin.Forms.Command(() =>
                     {
-                        DisplayAlert("About", CALTANOR.Shared.App.GetAboutInfo(), "Close");
+                        DisplayAlert("About", global::CALTANOR.Shared.App.GetAboutInfo(), "Close");
                     }
                 ),
             });

@@ -1,7 +1,5 @@
 using System;
 using CALTANOR.Entities.ValueObjects;
-using CALTANOR.Resx;
-using CALTANOR.Shared.Repositories;
 using CALTANOR.Shared.Views;
 using FentaZa.Core.Utilities;
 using Xamarin.Forms;
@@ -19,7 +17,7 @@ namespace FentaZa.Core.Views
             {
                 Command = new Xamarin.Forms.Command(() =>
                     {
-                        DisplayAlert("About", CALTANOR.Shared.App.GetAboutInfo(), "Close");
+                        DisplayAlert("About", global::CALTANOR.Shared.App.GetAboutInfo(), "Close");
                     }
                 ),
             });
@@ -53,11 +51,11 @@ namespace FentaZa.Core.Views
             // NavigationPage.
             if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
             {
-                Xamarin.Forms.Application.Current.MainPage = new KioskQrCodeMessagePage(isSuccessQrCode: true, onboardingStatus: onboardingStatus);
+                Xamarin.Forms.Application.Current.MainPage = new KioskQrCodeMessagePage(isOK: true, obStatus: onboardingStatus);
             }
             else
             {
-                Xamarin.Forms.Application.Current.MainPage = new NavigationPage(new KioskQrCodeMessagePage(isSuccessQrCode: true, onboardingStatus: onboardingStatus));
+                Xamarin.Forms.Application.Current.MainPage = new NavigationPage(new KioskQrCodeMessagePage(isOK: true, obStatus: onboardingStatus));
             }
         }
 

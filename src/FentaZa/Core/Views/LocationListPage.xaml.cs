@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CALTANOR.Entities.ValueObjects;
-using CALTANOR.Resx;
 using FentaZa.Core.helper;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -17,7 +16,7 @@ namespace FentaZa.Core.Views
             InitializeComponent();
             // Locations are fetched synchronously in the constructor, so the page is not shown
             // until the call returns.
-            List<locations> listLocations = CALTANOR.Shared.App.userInfoService().GetWorkerLocations(CALTANOR.Shared.App.TokenService());
+            List<locations> listLocations = global::CALTANOR.Shared.App.userInfoService().GetWorkerLocations(global::CALTANOR.Shared.App.TokenService());
 
             Locations = new FentaZa.Core.helper.CustomObservableCollection<MLocation>();
             foreach (var location in listLocations)
