@@ -57,6 +57,16 @@ namespace CALTANOR.Tests
         /// <summary>Types a line on the text screen.</summary>
         public void Do(string line) => _app.Send(line);
 
+        /// <summary>Types the PIN (and the e-mail of a personal PIN) on the PIN page and validates it.</summary>
+        public void Activate(string pin, string email = null)
+        {
+            WaitForPage("PinPage");
+            if (email != null)
+                Do("type textUserName " + email);
+            Do("type textPinCode " + pin);
+            Do("tap buttonValidatePin");
+        }
+
         /// <summary>Waits for the next screen line containing <paramref name="text"/>.</summary>
         public string WaitFor(string text, int seconds = 30)
         {
@@ -94,6 +104,22 @@ namespace CALTANOR.Tests
         {
             Do("show");
             return WaitForPage(page);
+        }
+
+        /// <summary>Shows the page again until it holds <paramref name="text"/>, for changes that come
+        /// without a page change.</summary>
+        public string ShowUntil(string page, string text, int seconds = 30)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                var block = Show(page);
+                if (block.Contains(text))
+                    return block;
+                if (DateTime.UtcNow > until)
+                    throw new TimeoutException($"'{text}' not on {page}:\n{block}\nLog:\n{Tail(_log.ToString())}");
+                Thread.Sleep(500);
+            }
         }
 
         static string Tail(string text) => string.Join("\n", text.Split('\n').TakeLast(80));

@@ -552,6 +552,21 @@ namespace CALTANOR.Shared
             }
         }
 
+        /// <summary>
+        /// Starts the kiosk's background work once. The kiosk settings are read first (from the
+        /// server, else from the cached preferences) so the scan screen has them; then the main
+        /// timer runs SyncingAndProcessing every minute and VerifyConnection watches the network.
+        /// </summary>
+        public static void StartMainTimer()
+        {
+            if (MainTimer != null)
+                return;
+
+            UpdateKioskSettings();
+            MainTimer = new Timer(SyncingAndProcessing, null, 0, TIMER_MAIN_INTERVAL);
+            ((App)Current).VerifyConnection();
+        }
+
         //=================================================================
         //
         //=================================================================
@@ -657,7 +672,7 @@ namespace CALTANOR.Shared
 
             logger().Info($"App.ctor  ENTRY");
 
-            PreferencesHelper<string>.SetAsync("API_PM", "https://pinmanagement.example");
+            PreferencesHelper<string>.SetAsync("API_PM", Environment.GetEnvironmentVariable("API_PM") ?? "https://pinmanagement.example");
             PreferencesHelper<string>.SetAsync("WBS_URL", "ws://192.168.150.23:5555");
 
             // FYI - Resource Dictionary used to try and keep development centralized

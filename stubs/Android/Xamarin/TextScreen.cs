@@ -40,7 +40,7 @@ namespace Xamarin.Forms.Platform.Android
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
             {
                 lock (_dialogs) _dialogs.Add(args);
-                Print($"[alert] {args.Title}: {args.Message} (answer {string.Join(" / ", new[] { args.Accept, args.Cancel }.Where(b => b != null))})");
+                Print($"[alert] {args.Title}: {args.Message?.Replace("\n", " ")} (answer {string.Join(" / ", new[] { args.Accept, args.Cancel }.Where(b => b != null))})");
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) =>
             {
@@ -63,8 +63,16 @@ namespace Xamarin.Forms.Platform.Android
                 navigation.Pushed += (sender, e) => Navigated(navigation, ((IPageContainer<Page>)navigation).CurrentPage, e.Page);
                 navigation.Popped += (sender, e) => Navigated(navigation, e.Page, navigation.CurrentPage);
             }
+            Enable(page);
             page.SendAppearing();
             PrintPage();
+        }
+
+        // As a renderer does: pages on screen can show alerts.
+        static void Enable(Page page)
+        {
+            for (; page != null; page = (page as NavigationPage)?.CurrentPage)
+                page.IsPlatformEnabled = true;
         }
 
         void Navigated(NavigationPage navigation, Page from, Page to)
@@ -73,6 +81,7 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             if (from != to)
                 from?.SendDisappearing();
+            Enable(to);
             to?.SendAppearing();
             PrintPage();
         }

@@ -207,6 +207,7 @@ namespace CALTANOR.Shared.Views
             PinService.IsAutenticated = true;
             PinService.IsVendorForeman = false;
 
+            App.StartMainTimer();
             if (Device.RuntimePlatform == Device.iOS)
             {
                 Application.Current.MainPage = new KioskScanScreen(false, false);
@@ -382,13 +383,13 @@ namespace CALTANOR.Shared.Views
                             PinService.IsAutenticated = true;
 
                             App.activitySyncService().ClearData();
-                            App.RefreshUserInfo();
 
                             //GET USER NAME
                             App.userInfoService().GetUserName(App.TokenService(), App.DeviceId());
                             App.userInfoService()
                                 .GetUserData(App.TokenService(), App.DayCrewService().CrewMemberRepository,
                                     App.DayCrewService().DayCrewRepository, App.DeviceId());
+                            App.RefreshUserInfo();
 
 
                             PinService.IsKiosk = false;
@@ -438,6 +439,7 @@ namespace CALTANOR.Shared.Views
                             PreferencesHelper<bool>.SetAsync("KioskEnabled", true);
                             Device.BeginInvokeOnMainThread(() =>
                             {
+                                App.StartMainTimer();
                                 Application.Current.MainPage =
                                     new NavigationPage(new KioskScanScreen(false, false));
                                 App.DeviceService().EnableBarCodeReader();
