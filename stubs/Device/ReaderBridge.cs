@@ -196,12 +196,12 @@ namespace Stubs.Device
                     string userId;
                     lock (_gate) userId = _templates.FirstOrDefault(kv => kv.Value == rest).Key;
                     if (userId != null) Log($"template matches user {userId}");
-                    return Emit(Event("ON_FINGERPRINT_IDENTIFY", ("userId", userId ?? rest)));
+                    return Identify(Event("ON_FINGERPRINT_IDENTIFY", ("userId", userId ?? rest)));
                 }
                 case "nomatch":
-                    return Emit(Error("NO_TEMPLATE_MATCH_FOUND", rest.Length > 0 ? rest : "No match found."));
+                    return Identify(Error("NO_TEMPLATE_MATCH_FOUND", rest.Length > 0 ? rest : "No match found."));
                 case "identify-fail":
-                    return Emit(Error("FINGERPRINT_IDENTIFY_FAILED", rest.Length > 0 ? rest : "Finger could not be identified."));
+                    return Identify(Error("FINGERPRINT_IDENTIFY_FAILED", rest.Length > 0 ? rest : "Finger could not be identified."));
                 case "enroll-fail":
                     return Emit(Error("FINGERPRINT_ENROLLMENT_FAILED", rest.Length > 0 ? rest : "Enrolment failed."));
                 case "card":
@@ -239,6 +239,18 @@ namespace Stubs.Device
             string text = sb.ToString();
             if (text.Length != (rtk ? 129 : 124)) { Log("card refused: internal encoding error"); return true; }
             return Emit(Event("ON_NFC_CARD_READ", ("text", text)));
+        }
+
+        // A finger on the reader: its image first, then, a moment later, the identification result.
+        private bool Identify(JObject result)
+        {
+            if (!Connected) { Log("no app connected"); return true; }
+            if (Send(Event("ON_FINGERPRINT_IDENTIFY", ("image", "AAAA"))))
+            {
+                Thread.Sleep(EnrollStepDelayMs);
+                Send(result);
+            }
+            return true;
         }
 
         private bool Enroll(string template)

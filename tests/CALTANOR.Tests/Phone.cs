@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Stubs.Device;
 using Stubs.Host;
 using Stubs.Server;
@@ -54,8 +55,58 @@ namespace CALTANOR.Tests
             }
         }
 
-        /// <summary>Types a line on the text screen.</summary>
-        public void Do(string line) => _app.Send(line);
+        /// <summary>Types a command as on the Host: a reader command goes to the Device, the rest to the
+        /// app's text screen.</summary>
+        public void Do(string line)
+        {
+            if (!Device.Execute(line))
+                _app.Send(line);
+        }
+
+        /// <summary>Changes the Server's data file, as a tester edits it.</summary>
+        public void EditData(Action<JObject> edit)
+        {
+            var data = JObject.Parse(File.ReadAllText(DataFile));
+            edit(data);
+            File.WriteAllText(DataFile, data.ToString());
+            File.SetLastWriteTimeUtc(DataFile, DateTime.UtcNow.AddSeconds(1));
+        }
+
+        /// <summary>Waits until the condition holds, e.g. until the kiosk's worker sync reached the reader.</summary>
+        public void WaitUntil(Func<bool> condition, string what, int seconds = 120)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until)
+                    throw new TimeoutException($"{what} did not happen. Screen:\n{string.Join("\n", _screen.TakeLast(40))}\nLog:\n{Tail(_log.ToString())}");
+                Thread.Sleep(250);
+            }
+        }
+
+        /// <summary>Activates the kiosk PIN and waits for the scan screen.</summary>
+        public string ActivateKiosk()
+        {
+            Activate("1234");
+            return WaitForPage("KioskScanScreen");
+        }
+
+        /// <summary>Activates a personal PIN and agrees to the organization's agreement.</summary>
+        public void ActivatePersonal(string pin, string email)
+        {
+            Activate(pin, email);
+            WaitForPage("AgreementPage");
+            Do("toggle checkAgree");
+            Do("tap buttonAgree");
+        }
+
+        /// <summary>Waits until the kiosk's worker sync gave the reader this worker's template, and
+        /// the worker is stored.</summary>
+        public void WaitForWorker(string id)
+        {
+            WaitUntil(() => Device.Templates.ContainsKey(id), "the sync of worker " + id);
+            Thread.Sleep(1000);
+        }
 
         /// <summary>Types the PIN (and the e-mail of a personal PIN) on the PIN page and validates it.</summary>
         public void Activate(string pin, string email = null)

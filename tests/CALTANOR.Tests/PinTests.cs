@@ -13,7 +13,9 @@ namespace CALTANOR.Tests
             phone.Activate("1234");
 
             var page = phone.WaitForPage("KioskScanScreen");
-            Assert.Contains("lblScan \"Please scan your QR code.\"", page);
+            Assert.Contains("lblScan \"Please scan one of the following:\"", page);
+            Assert.Contains("imgIdBadge [image kioskIdBadge.png]", page);
+            Assert.Contains("imgFinger [image kioskfinger.png]", page);
             Assert.Contains("imgQrCode [image kioskQrCode.png]", page);
         }
 

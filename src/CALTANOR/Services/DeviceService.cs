@@ -32,6 +32,8 @@ namespace CALTANOR.Services
         {
             cts = new CancellationTokenSource();
             _webSocketHelper = new WebSocketHelper();
+            // Messages are read from the moment the socket opens, and again after each reconnect.
+            _webSocketHelper.PropertyChanged += (sender, e) => { if (_webSocketHelper.IsConnected) ReceiveMessage(); };
         }
 
         private void SendMessage(DeviceRequest deviceRequest)
@@ -100,6 +102,21 @@ namespace CALTANOR.Services
 
         public void AddFingerPrint(string templateData, string userId)
         {
+            DeviceRequest deviceRequest = new DeviceRequest();
+            deviceRequest.Id = GetId();
+            deviceRequest.DeviceRequestData = new DeviceRequestData();
+            deviceRequest.DeviceRequestData.templateData = templateData;
+            deviceRequest.DeviceRequestData.UserId = userId;
+            deviceRequest.DeviceMessageType = DeviceMessageType.FINGERPRINT_ADD;
+
+            try
+            {
+                SendMessage(deviceRequest);
+            }
+            catch (Exception ex)
+            {
+                logService.SaveLog(Shared.App.defaulDbPath, "[41][DeviceService] AddFingerPrint " + ex.Message);
+            }
         }
 
         public void DeleteAllFingerPrint()
@@ -120,6 +137,20 @@ namespace CALTANOR.Services
 
         public void DeleteFingerPrint(string userId)
         {
+            DeviceRequest deviceRequest = new DeviceRequest();
+            deviceRequest.Id = GetId();
+            deviceRequest.DeviceRequestData = new DeviceRequestData();
+            deviceRequest.DeviceRequestData.UserId = userId;
+            deviceRequest.DeviceMessageType = DeviceMessageType.FINGERPRINT_DELETE;
+
+            try
+            {
+                SendMessage(deviceRequest);
+            }
+            catch (Exception ex)
+            {
+                logService.SaveLog(Shared.App.defaulDbPath, "[43][DeviceService] DeleteFingerPrint " + ex.Message);
+            }
         }
 
         public void DisableBarCodeReader()
@@ -140,6 +171,18 @@ namespace CALTANOR.Services
 
         public void DisableFingerPrint()
         {
+            DeviceRequest deviceRequest = new DeviceRequest();
+            deviceRequest.Id = GetId();
+            deviceRequest.DeviceMessageType = DeviceMessageType.FINGERPRINT_DISABLE;
+
+            try
+            {
+                SendMessage(deviceRequest);
+            }
+            catch (Exception ex)
+            {
+                logService.SaveLog(Shared.App.defaulDbPath, "[45][DeviceService] DisableFingerPrint " + ex.Message);
+            }
         }
 
 
@@ -183,11 +226,37 @@ namespace CALTANOR.Services
 
         public void EnableFingerPrintEnroll(string userId)
         {
+            DeviceRequest deviceRequest = new DeviceRequest();
+            deviceRequest.Id = GetId();
+            deviceRequest.DeviceRequestData = new DeviceRequestData();
+            deviceRequest.DeviceRequestData.UserId = userId;
+            deviceRequest.DeviceMessageType = DeviceMessageType.FINGERPRINT_ENABLE_ENROLL;
+
+            try
+            {
+                SendMessage(deviceRequest);
+            }
+            catch (Exception ex)
+            {
+                logService.SaveLog(Shared.App.defaulDbPath, "[47][DeviceService] EnableFingerPrintEnroll " + ex.Message);
+            }
         }
 
 
         public void EnableFingerPrintReader()
         {
+            DeviceRequest deviceRequest = new DeviceRequest();
+            deviceRequest.Id = GetId();
+            deviceRequest.DeviceMessageType = DeviceMessageType.FINGERPRINT_ENABLE_IDENTIFY;
+
+            try
+            {
+                SendMessage(deviceRequest);
+            }
+            catch (Exception ex)
+            {
+                logService.SaveLog(Shared.App.defaulDbPath, "[48][DeviceService] EnableFingerPrintReader " + ex.Message);
+            }
         }
 
         public void FingerPrintReadAll()

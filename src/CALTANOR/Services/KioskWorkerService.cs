@@ -101,7 +101,7 @@ namespace CALTANOR.Services
             // The agreement time and text come from App state, so the agreement must be accepted
             // before this call.
             request.AddParameter("AgreedDateTime", App.GetKioskAgreementApprovedTime());
-            request.AddParameter("WorkerImage", deviceUserData.imageData);
+            request.AddParameter("WorkerImage", deviceUserData.imageData == null ? null : Convert.ToBase64String(deviceUserData.imageData));
             request.AddParameter("AgreedTextHTML", App.GetKioskAgreementText());
 
 
@@ -337,8 +337,8 @@ namespace CALTANOR.Services
         }
 
         /// <summary>
-        /// Returns only company names; id is not copied into the result. Returns an empty list when
-        /// Success is false, and null on token or parse failure.
+        /// Returns each company's id and name. Returns an empty list when Success is false, and null
+        /// on token or parse failure.
         /// </summary>
         public List<Company> GetKiokWorkerCompanys(string profileId)
         {
@@ -370,10 +370,9 @@ namespace CALTANOR.Services
                             // throws here, and the catch turns that into a null result.
                             foreach (var businessList in comp)
                             {
-                                // Only Name is copied, so item.id is never set on these entries.
-                                // The local organization records built from them in
-                                // CreateKioskWorker therefore lack an OrganizationId.
-                                list.Add(new Company { Name = businessList.Name });
+                                // The id becomes the OrganizationId of the local organization
+                                // records built in CreateKioskWorker.
+                                list.Add(new Company { id = businessList.id, Name = businessList.Name });
                             }
                         }
                         return list;

@@ -563,7 +563,7 @@ namespace CALTANOR.Shared
                 return;
 
             UpdateKioskSettings();
-            MainTimer = new Timer(SyncingAndProcessing, null, 0, TIMER_MAIN_INTERVAL);
+            MainTimer = new Timer(SyncingAndProcessing, null, TIMER_MAIN_INTERVAL, TIMER_MAIN_INTERVAL);
             ((App)Current).VerifyConnection();
         }
 

@@ -34,8 +34,9 @@ namespace Xamarin.Forms.Platform.Android
             _application = application;
             application.PropertyChanged += (sender, e) =>
             {
+                var page = application.MainPage;
                 if (e.PropertyName == nameof(Application.MainPage))
-                    Device.BeginInvokeOnMainThread(() => Show(application.MainPage));
+                    Device.BeginInvokeOnMainThread(() => Show(page));
             };
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
             {
@@ -60,7 +61,7 @@ namespace Xamarin.Forms.Platform.Android
             old?.SendDisappearing();
             if (page is NavigationPage navigation)
             {
-                navigation.Pushed += (sender, e) => Navigated(navigation, ((IPageContainer<Page>)navigation).CurrentPage, e.Page);
+                navigation.Pushed += (sender, e) => Navigated(navigation, navigation.Navigation.NavigationStack.Reverse().Skip(1).FirstOrDefault(), e.Page);
                 navigation.Popped += (sender, e) => Navigated(navigation, e.Page, navigation.CurrentPage);
             }
             Enable(page);
@@ -150,6 +151,8 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        static string ColorName(Color color) => typeof(Color).GetFields().FirstOrDefault(f => f.FieldType == typeof(Color) && (Color)f.GetValue(null) == color)?.Name ?? color.ToHex();
+
         static string LabelText(Label label) => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
 
         static string Quote(string text) => "\"" + (text ?? "").Replace("\n", " ") + "\"";
@@ -187,7 +190,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             switch (element)
             {
-                case Label label: return LabelText(label);
+                case Label label: return LabelText(label) + (label.TextColor.IsDefault ? "" : " (" + ColorName(label.TextColor) + ")");
                 case Switch toggle: return toggle.IsToggled ? "[on]" : "[off]";
                 case Button button: return "[" + button.Text + "]";
                 default: return null;

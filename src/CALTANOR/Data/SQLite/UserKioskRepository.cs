@@ -17,9 +17,9 @@ namespace CALTANOR.Data.SQLite
 
         public UserKiosk GetByProfileManageId(string profileManageId) 
         {
-            // Ids are compared in string form, so profileManageId must match the Guid's text
-            // exactly.
-            return this.UserKiosk.Include(f => f.Organizations).FirstOrDefault(x => x.Id.ToString() == profileManageId);
+            // Ids are compared in string form, as Guid.ToString() writes them (lower case; SQLite
+            // keeps them upper case), so profileManageId must match that text exactly.
+            return this.UserKiosk.Include(f => f.Organizations).FirstOrDefault(x => x.Id.ToString().ToLower() == profileManageId);
         }
 
         public UserKiosk GetByFinger(string fingerPrintIdentity)
@@ -77,13 +77,13 @@ namespace CALTANOR.Data.SQLite
 
         public List<string> GetAllIds() 
         {
-            return UserKiosk.Select(f => f.Id.ToString()).ToList();
+            return UserKiosk.Select(f => f.Id.ToString().ToLower()).ToList();
         }
 
         public void DeleteKiosk(string id) 
         {
             // With no match, kiosk is null and Remove throws.
-            var kiosk = this.UserKiosk.FirstOrDefault(f => f.Id.ToString() == id);
+            var kiosk = this.UserKiosk.Include(f => f.Organizations).FirstOrDefault(f => f.Id.ToString().ToLower() == id);
             UserKiosk.Remove(kiosk);
             SaveChanges();
         }

@@ -176,6 +176,7 @@ namespace CALTANOR.Shared.Views
                     if (imageData != null)
                     {
                         _userData.imageData = imageData;
+                        App.KioskWorkerService().CreateKioskWorker(_userData);
 
                         if (Device.RuntimePlatform == "iOS")
                         {

@@ -98,7 +98,7 @@ namespace CALTANOR.Shared.Views
                                                 // skipped and that company is sent straight to
                                                 // check-in/out.
                                                 Application.Current.MainPage =
-                                                    new NavigationPage(new KioskRfidInOutPage(user.Id.ToString(), user.FirstName + " " + user.LastName, user.Organizations.First().id, user.Organizations.First().Name));
+                                                    new NavigationPage(new KioskRfidInOutPage(user.Id.ToString(), user.FirstName + " " + user.LastName, user.Organizations.First().OrganizationId, user.Organizations.First().Name));
 
                                             }
                                             else
@@ -302,6 +302,7 @@ namespace CALTANOR.Shared.Views
                 Device.BeginInvokeOnMainThread(() =>
                     {
                         _userData.imageData = imageData;
+                        App.KioskWorkerService().CreateKioskWorker(_userData);
                         // On iOS the finished page is set without a NavigationPage wrapper.
                         if (Device.RuntimePlatform == "iOS")
                         {

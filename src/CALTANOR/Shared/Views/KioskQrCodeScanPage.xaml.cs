@@ -42,6 +42,12 @@ namespace CALTANOR.Shared.Views
                          {
                              Application.Current.MainPage = new NavigationPage(new KioskErrorScreen(L10N.Localize("WorkerAlreadyExists"), true, false));
                          }
+                         else if (Convert.ToBoolean(App.KioskSettings.ScanTypes.isOnboardingRfid))
+                         {
+                             // Badge, finger and photo come first; the worker is created when the
+                             // photo arrives.
+                             Application.Current.MainPage = new NavigationPage(new KioskRfidPage(arg));
+                         }
                          else
                          {
                              // Create The User Kiosk

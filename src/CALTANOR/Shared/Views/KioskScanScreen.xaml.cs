@@ -161,6 +161,49 @@ namespace CALTANOR.Shared.Views
 			EnableKioskScanScreenType(ScanType);
 		}
 
+		/// <summary>
+		/// Routes a worker found by a QR code or a badge: not found, inactive, no company, company
+		/// choice, or straight to check-in/out.
+		/// </summary>
+		private void ShowWorker(UserKiosk kiosk)
+		{
+            if (kiosk == null)
+            {
+                App.DeviceService().DisableFingerPrint();
+                App.DeviceService().EnableRfid(false);
+                Application.Current.MainPage = new NavigationPage(new KioskErrorScreen("Worker not found!", true, !AllScanMethods));
+                return;
+            }
+
+            // Inactive workers leave the finger and RFID readers as they are, unlike
+            // the other error branches.
+            if (!kiosk.Active)
+            {
+                Application.Current.MainPage = new NavigationPage(new KioskInactiveUserErrorPage(kiosk.Message));
+                return;
+            }
+
+            App.DeviceService().DisableFingerPrint();
+            App.DeviceService().EnableRfid(false);
+
+            // Zero organizations is an error, more than one goes to company selection,
+            // and exactly one goes straight to check-in/out. For example, Count() == 2
+            // opens KioskSelectVendorPage.
+            if ((kiosk.Organizations == null) || (kiosk.Organizations.Count() == 0))
+            {
+                Application.Current.MainPage = new NavigationPage(new KioskErrorScreen("Company not found!", true, false));
+            }
+            else if (kiosk.Organizations.Count() > 1)
+            {
+                Application.Current.MainPage = new NavigationPage(new KioskSelectVendorPage(DateTime.Now, $"{kiosk.FirstName} {kiosk.LastName}", kiosk.Id.ToString(), kiosk));
+            }
+            else
+            {
+                var organizationKiosk = kiosk.Organizations.First();
+                Application.Current.MainPage = new NavigationPage(new KioskRfidInOutPage(kiosk.Id.ToString(), $"{kiosk.FirstName} {kiosk.LastName}", organizationKiosk.OrganizationId, organizationKiosk.Name));
+            }
+		}
+
 		private void DisableAllScanScreenImages()
 		{
 			imgIdBadge.IsVisible = false;
@@ -178,8 +221,6 @@ namespace CALTANOR.Shared.Views
 
 			int count = 0;
 
-			// Only the QR path subscribes to a device message here; badge and finger vein only
-			// show their images in this method.
 			if (Convert.ToBoolean(scanType.IsUsingRfid))
 			{
                 logger.Info("KioskScanScreen.EnableKioskScanScreenType  IS USING RFID");
@@ -187,6 +228,14 @@ namespace CALTANOR.Shared.Views
 				imgIdBadge.Source = "kioskIdBadge.png";
 				imgIdBadge.IsVisible = true;
 			    count++;
+
+				// A badge is read once per EnableRfid(true); its worker is routed as a QR scan is.
+				MessagingCenter.Subscribe<DeviceService, RfidStep>(this, DeviceResponseType.ON_NFC_CARD_READ.ToString(), (sender, arg) =>
+				{
+					GoToScanScreen = false;
+					ShowWorker(App.UserKioskRepository().GetByRfId(arg.TagId, arg.FacilityCode));
+				});
+				App.DeviceService().EnableRfid(true);
 			}
 
 			if (Convert.ToBoolean(scanType.IsUsingQrCode))
@@ -220,43 +269,7 @@ namespace CALTANOR.Shared.Views
                             return;
                         }
 
-                        UserKiosk kiosk = App.UserKioskRepository().GetByProfileManageId(arg.id);
-
-                        if (kiosk == null)
-                        {
-                            App.DeviceService().DisableFingerPrint();
-                            App.DeviceService().EnableRfid(false);
-                            Application.Current.MainPage = new NavigationPage(new KioskErrorScreen("Worker not found!", true, !AllScanMethods));
-                            return;
-                        }
-
-                        // Inactive workers leave the finger and RFID readers as they are, unlike
-                        // the other error branches.
-                        if (!kiosk.Active)
-                        {
-                            Application.Current.MainPage = new NavigationPage(new KioskInactiveUserErrorPage(kiosk.Message));
-                            return;
-                        }
-
-                        App.DeviceService().DisableFingerPrint();
-                        App.DeviceService().EnableRfid(false);
-
-                        // Zero organizations is an error, more than one goes to company selection,
-                        // and exactly one goes straight to check-in/out. For example, Count() == 2
-                        // opens KioskSelectVendorPage.
-                        if ((kiosk.Organizations == null) || (kiosk.Organizations.Count() == 0))
-                        {
-                            Application.Current.MainPage = new NavigationPage(new KioskErrorScreen("Company not found!", true, false));
-                        }
-                        else if (kiosk.Organizations.Count() > 1)
-                        {
-                            Application.Current.MainPage = new NavigationPage(new KioskSelectVendorPage(DateTime.Now, $"{kiosk.FirstName} {kiosk.LastName}", kiosk.Id.ToString(), kiosk));
-                        }
-                        else
-                        {
-                            var organizationKiosk = kiosk.Organizations.First();
-                            Application.Current.MainPage = new NavigationPage(new KioskRfidInOutPage(kiosk.Id.ToString(), $"{kiosk.FirstName} {kiosk.LastName}", organizationKiosk.id, organizationKiosk.Name));
-                        }
+                        ShowWorker(App.UserKioskRepository().GetByProfileManageId(arg.id));
                     });
                 });
 			}
@@ -268,6 +281,14 @@ namespace CALTANOR.Shared.Views
 				imgFinger.Source = "kioskfinger.png";
 				imgFinger.IsVisible = true;
 			    count++;
+
+				// A finger on the reader opens the identification page, which handles its result.
+				MessagingCenter.Subscribe<DeviceService, string>(this, DeviceResponseType.ON_FINGERPRINT_IDENTIFY.ToString(), (sender, arg) =>
+				{
+					GoToScanScreen = false;
+					Application.Current.MainPage = new NavigationPage(new KioskFingerScanningPage(L10N.Localize("PleaseWait"), !AllScanMethods));
+				});
+				App.DeviceService().EnableFingerPrintReader();
 			}
 
 			lblScan.Text = L10N.Localize("PleaseScanOneOfTheFollowing");
