@@ -72,6 +72,9 @@ namespace CALTANOR.Shared.Views
                 btnCancel.WidthRequest = 125;
             }
 
+            dayCrewList = new ObservableCollection<DayCrewView>();
+            dayCrewAvailableList = new ObservableCollection<DayCrewView>();
+            new Thread(new ParameterizedThreadStart(tw)).Start(string.Empty);
         }
 
         /// <summary>

@@ -57,6 +57,8 @@ namespace CALTANOR.Shared.Views
             labelVersion.Text = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
 
             ManageBadgeScreen();
+            dayCrewList = new ObservableCollection<DayCrewView>();
+            LoadList();
 
             ((App)Application.Current).dayCrewMainPage = this;
         }

@@ -98,7 +98,7 @@ namespace CALTANOR.Shared.Views
 
         async void BtnLocation_OnClicked(object sender, System.EventArgs e)
         {
-            Application.Current.MainPage = new NavigationPage(new FentaZa.Core.Views.LocationListPage());
+            await Navigation.PushAsync(new FentaZa.Core.Views.LocationListPage());
         }
     }
 }

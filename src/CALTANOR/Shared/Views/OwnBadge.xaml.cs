@@ -392,7 +392,7 @@ namespace CALTANOR.Shared.Views
 
         private async void BtnLocation_OnClicked(object sender, EventArgs e)
         {
-            Application.Current.MainPage = new NavigationPage(new FentaZa.Core.Views.LocationListPage());
+            await Navigation.PushAsync(new FentaZa.Core.Views.LocationListPage());
         }
     }
 }
