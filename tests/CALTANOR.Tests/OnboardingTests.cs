@@ -18,6 +18,24 @@ namespace CALTANOR.Tests
             Assert.Contains("Site access agreement", phone.WaitForPage("KioskAgreemnetPage"));
         }
 
+        /// <summary>Agrees and shows the worker's QR code.</summary>
+        static void ScanAfterAgreeing(Phone phone, string qr)
+        {
+            StartOnboarding(phone);
+            phone.Do("tap buttonAgree");
+            phone.WaitForPage("KioskQrCodeScanPage");
+            phone.Do(qr);
+        }
+
+        /// <summary>Agrees, shows a new worker's QR code and skips the badge, up to the finger enrolment.</summary>
+        static void ToEnrolment(Phone phone, string id, string first)
+        {
+            ScanAfterAgreeing(phone, NewWorker(id, first));
+            phone.WaitForPage("KioskRfidPage");
+            phone.Do("tap labelPinCode");
+            phone.WaitForPage("KioskFingerScanWelcomePage");
+        }
+
         [Fact]
         public void A_new_worker_onboards_by_qr_code_and_clocks_in_after_the_next_sync()
         {
@@ -25,10 +43,7 @@ namespace CALTANOR.Tests
             using var phone = new Phone().Launch();
             phone.ActivateKiosk();
 
-            StartOnboarding(phone);
-            phone.Do("tap buttonAgree");
-            phone.WaitForPage("KioskQrCodeScanPage");
-            phone.Do(NewWorker(jo, "Jo"));
+            ScanAfterAgreeing(phone, NewWorker(jo, "Jo"));
             Assert.Contains("lblCompanyTxt \"Birchwood Site Crew\"", phone.WaitForPage("KioskOnboardingFinishedPage"));
             phone.WaitForPage("KioskScanScreen");
             Assert.Contains(phone.Server.Received, r => r.Kind == "worker" && r.Fields["ProfileManageId"] == jo && r.Fields["OrganizationId"] == "2");
@@ -57,10 +72,7 @@ namespace CALTANOR.Tests
             var photo = Path.Combine(Path.GetDirectoryName(phone.DataFile), "photo.jpg");
             File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4, 5, 6, 7, 8, 0xFF, 0xD9 });
 
-            StartOnboarding(phone);
-            phone.Do("tap buttonAgree");
-            phone.WaitForPage("KioskQrCodeScanPage");
-            phone.Do(NewWorker(kai, "Kai"));
+            ScanAfterAgreeing(phone, NewWorker(kai, "Kai"));
             phone.WaitForPage("KioskRfidPage");
             phone.Do("card 77 1234");
             phone.WaitForPage("KioskFingerScanWelcomePage");
@@ -96,31 +108,16 @@ namespace CALTANOR.Tests
             phone.Do("tap buttonCancel");
             phone.WaitForPage("KioskScanScreen");
 
-            StartOnboarding(phone);
-            phone.Do("tap buttonAgree");
-            phone.WaitForPage("KioskQrCodeScanPage");
-            phone.Do("qr {\"id\":\"" + Carla + "\",\"firstname\":\"Carla\"}");
+            ScanAfterAgreeing(phone, "qr {\"id\":\"" + Carla + "\",\"firstname\":\"Carla\"}");
             Assert.Contains("This worker already exists.", phone.WaitForPage("KioskErrorScreen"));
             phone.WaitForPage("KioskScanScreen", 20);
 
-            StartOnboarding(phone);
-            phone.Do("tap buttonAgree");
-            phone.WaitForPage("KioskQrCodeScanPage");
-            phone.Do(NewWorker(lea, "Lea"));
-            phone.WaitForPage("KioskRfidPage");
-            phone.Do("tap labelPinCode");
-            phone.WaitForPage("KioskFingerScanWelcomePage");
+            ToEnrolment(phone, lea, "Lea");
             phone.Do("enroll-fail");
             Assert.Contains("Enrolment failed.", phone.WaitForPage("KioskErrorScreen"));
             phone.WaitForPage("KioskScanScreen", 20);
 
-            StartOnboarding(phone);
-            phone.Do("tap buttonAgree");
-            phone.WaitForPage("KioskQrCodeScanPage");
-            phone.Do(NewWorker(lea, "Lea"));
-            phone.WaitForPage("KioskRfidPage");
-            phone.Do("tap labelPinCode");
-            phone.WaitForPage("KioskFingerScanWelcomePage");
+            ToEnrolment(phone, lea, "Lea");
             phone.Do("enroll tmpl-lea");
             phone.WaitFor("[camera] opened");
             Assert.True(phone.Device.Templates.ContainsKey(lea));
