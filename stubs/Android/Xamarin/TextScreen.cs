@@ -101,13 +101,9 @@ namespace Xamarin.Forms.Platform.Android
             if (page == null)
                 return;
             Print("== " + page.GetType().Name);
-            foreach (var item in Toolbar(page).Where(i => i.StyleId != null))
-                Print($"  {item.StyleId} [menu] \"{item.Text}\"");
             Walk(page);
             Print("");
         }
-
-        IEnumerable<ToolbarItem> Toolbar(Page page) => page.ToolbarItems.Concat(_shown is NavigationPage n && n != page ? n.ToolbarItems : Enumerable.Empty<ToolbarItem>());
 
         void Walk(Element element)
         {
@@ -256,7 +252,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (page == null || string.IsNullOrEmpty(name))
                 return null;
-            return Toolbar(page).FirstOrDefault(i => i.StyleId == name) ?? Search(page, name);
+            return Search(page, name);
         }
 
         static Element Search(Element element, string name)
@@ -283,7 +279,6 @@ namespace Xamarin.Forms.Platform.Android
                 case null: return;
                 case VisualElement visual when !visual.IsEnabled: Print($"? {name} is disabled"); return;
                 case Button button: ((IButtonController)button).SendClicked(); return;
-                case ToolbarItem item: ((IMenuItemController)item).Activate(); return;
                 case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                         tap.SendTapped(view);
