@@ -1,8 +1,8 @@
 // Plays the phone: starts the back-end Server and the reader Device stand-ins, launches the app,
 // and reads typed commands. Device commands (qr, finger, card, enroll, ...) go to the reader,
-// `server off|on` stops or starts the back-end, `restart` relaunches the app, `quit` ends;
-// everything else goes to the app's text screen (show, type, tap, toggle, select, refresh,
-// answer, broadcast, gps, network).
+// `server off|on` takes the back-end down or up (PIN management stays up), `restart` relaunches
+// the app, `quit` ends; everything else goes to the app's text screen (show, type, tap, toggle,
+// select, refresh, answer, broadcast, gps, network).
 // Settings: APP_DATA (app files folder), SERVER_DATA (the Server's data file), SERVER_PORT.
 using System;
 using System.IO;
@@ -44,10 +44,8 @@ namespace Stubs.Host
                     app.Dispose();
                     app = Launch();
                 }
-                else if (line == "server off")
-                    server.Stop();
-                else if (line == "server on")
-                    server.Start();
+                else if (line == "server off" || line == "server on")
+                    server.BackEndDown = line == "server off";
                 else if (!device.Execute(line))
                     app.Send(line);
             }

@@ -95,7 +95,7 @@ namespace Plugin.Geolocator
                 var fix = Manager.GetLastKnownLocation(LocationManager.GpsProvider);
                 if (fix != null)
                     return new Position { Latitude = fix.Latitude, Longitude = fix.Longitude };
-                await Task.Delay(timeout ?? TimeSpan.FromSeconds(1), token ?? CancellationToken.None);
+                await Task.Delay(timeout ?? TimeSpan.FromSeconds(1), token ?? CancellationToken.None).ConfigureAwait(false);
                 throw new TaskCanceledException("No GPS fix.");
             }
         }

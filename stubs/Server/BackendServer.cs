@@ -87,6 +87,10 @@ namespace Stubs.Server
             RegisterRoutes();
         }
 
+        /// <summary>The back-end is down while the PIN-management service still answers: back-end
+        /// calls have their connection dropped.</summary>
+        public bool BackEndDown { get; set; }
+
         /// <summary>"http://127.0.0.1:&lt;port&gt;/" once started (null before the first Start).</summary>
         public string Url => _url;
 
@@ -260,6 +264,11 @@ namespace Stubs.Server
             var route = _routes.FirstOrDefault(r =>
                 string.Equals(r.Method, request.Method, StringComparison.OrdinalIgnoreCase) && Match(r, segments, call));
             Reply reply;
+            if (BackEndDown && route?.Handler != (Func<Call, Reply>)PinLookup)
+            {
+                http.Abort();
+                return;
+            }
             if (route == null)
             {
                 Print("no route for " + request.Method + " " + path);

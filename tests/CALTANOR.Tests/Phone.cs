@@ -118,8 +118,14 @@ namespace CALTANOR.Tests
             Do("tap buttonValidatePin");
         }
 
+        /// <summary>The Server's, the Device's and the app's log so far.</summary>
+        public string Log => _log.ToString();
+
         /// <summary>Waits for the next screen line containing <paramref name="text"/>.</summary>
-        public string WaitFor(string text, int seconds = 30)
+        public string WaitFor(string text, int seconds = 30) => WaitForFirst(new[] { text }, seconds);
+
+        /// <summary>Waits for the next screen line containing one of <paramref name="texts"/>.</summary>
+        public string WaitForFirst(string[] texts, int seconds = 30)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             lock (_screen)
@@ -127,11 +133,11 @@ namespace CALTANOR.Tests
                 while (true)
                 {
                     for (; _read < _screen.Count; _read++)
-                        if (_screen[_read].Contains(text))
+                        if (texts.Any(_screen[_read].Contains))
                             return _screen[_read++];
                     var left = until - DateTime.UtcNow;
                     if (left <= TimeSpan.Zero || !Monitor.Wait(_screen, left))
-                        throw new TimeoutException($"'{text}' not shown. Screen:\n{string.Join("\n", _screen.TakeLast(60))}\nLog:\n{Tail(_log.ToString())}");
+                        throw new TimeoutException($"'{string.Join("' or '", texts)}' not shown. Screen:\n{string.Join("\n", _screen.TakeLast(60))}\nLog:\n{Tail(_log.ToString())}");
                 }
             }
         }

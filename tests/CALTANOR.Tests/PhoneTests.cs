@@ -8,7 +8,7 @@ namespace CALTANOR.Tests
     {
         const string Ana = "5942a8ad-4ee9-428b-884e-11d31103b530";
 
-        static Phone Employee()
+        internal static Phone Employee()
         {
             var phone = new Phone().Launch();
             phone.ActivatePersonal("123456789", "ana.diaz@example.com");
@@ -54,7 +54,7 @@ namespace CALTANOR.Tests
         }
 
         [Fact]
-        public void Mandatory_location_without_gps_asks_to_enable_it_and_a_removed_user_returns_to_the_pin_page()
+        public void Mandatory_location_without_a_gps_fix_asks_to_enable_it_opening_the_settings_only_while_gps_is_off_and_a_removed_user_returns_to_the_pin_page()
         {
             using var phone = new Phone();
             phone.EditData(data => data["Users"][0]["LocationPolicy"] = 100);
@@ -66,6 +66,15 @@ namespace CALTANOR.Tests
             phone.WaitFor("[alert] Warning: Please enable location service");
             phone.Do("answer Yes");
             phone.WaitFor("[android] opened android.settings.LOCATION_SOURCE_SETTINGS");
+
+            // GPS on without a fix: the request times out, and the settings stay closed.
+            phone.Do("gps on");
+            phone.Do("tap btnOut");
+            phone.WaitFor("[alert] Warning: Please enable location service");
+            phone.Do("answer Yes");
+            phone.Do("show");
+            Assert.Equal("== OwnBadge", phone.WaitForFirst(new[] { "[android] opened", "== OwnBadge" }));
+            phone.Do("gps off");
 
             phone.EditData(data => ((JArray)data["Users"]).First(u => (string)u["Id"] == Ana).Remove());
             phone.Do("tap btnOut");

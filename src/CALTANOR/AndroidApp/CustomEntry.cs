@@ -5,6 +5,7 @@ using Microsoft.AppCenter.Analytics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(FentaZa.Core.MyEntry), typeof(CALTANOR.AndroidApp.CustomEntry))]
 namespace CALTANOR.AndroidApp
 {
     public class CustomEntry : EntryRenderer

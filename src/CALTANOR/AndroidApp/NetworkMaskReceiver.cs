@@ -1,9 +1,11 @@
+using Android.App;
 using Android.Content;
 using CALTANOR.Interfaces;
 using Xamarin.Forms;
 
 namespace CALTANOR.AndroidApp
 {
+    [BroadcastReceiver(Enabled = true, Exported = true, Name = "com.cytezo.vacs.NetworkMaskReceiver")]
     public class NetworkMaskReceiver : BroadcastReceiver
     {
         private static readonly CALTANOR.Interfaces.ILogger logger =

@@ -37,14 +37,24 @@ namespace Android.Locations
         public const string GpsProvider = "gps";
         internal static readonly LocationManager Instance = new LocationManager();
         Location _fix;
+        bool _enabled;
 
-        public bool IsProviderEnabled(string provider) => provider == GpsProvider && _fix != null;
+        public bool IsProviderEnabled(string provider) => provider == GpsProvider && _enabled;
 
         public Location GetLastKnownLocation(string provider) => provider == GpsProvider ? _fix : null;
 
-        // The gps command: a position, or none (GPS off).
-        internal void SetFix(double? latitude, double? longitude)
-            => _fix = latitude.HasValue ? new Location { Latitude = latitude.Value, Longitude = longitude.Value } : null;
+        // The gps command: a position (GPS on), or GPS on without a position yet, or GPS off.
+        internal void SetFix(double latitude, double longitude)
+        {
+            _fix = new Location { Latitude = latitude, Longitude = longitude };
+            _enabled = true;
+        }
+
+        internal void Switch(bool on)
+        {
+            _fix = null;
+            _enabled = on;
+        }
     }
 }
 

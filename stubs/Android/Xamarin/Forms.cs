@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init, the Forms activity and the entry
-// renderer base. Nothing is drawn: Forms.Init installs headless platform services (one main
+// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init, ExportRenderer, the Forms activity and
+// the entry renderer base. Nothing is drawn: Forms.Init installs headless platform services (one main
 // thread, timers, named sizes) and the activity hands the application to the text screen.
 using System;
 using System.IO;
@@ -30,7 +30,16 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, HeadlessResources>();
             Ticker.SetDefault(new HeadlessTicker());
+            // As on Android: the app's [assembly: ExportRenderer] entries are registered, though
+            // nothing here draws them.
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
         }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
     }
 
     sealed class HeadlessResources : ISystemResourcesProvider

@@ -369,7 +369,11 @@ namespace Xamarin.Forms.Platform.Android
 
         void Broadcast(string[] args)
         {
-            var intent = new global::Android.Content.Intent(args[0]);
+            // ACTION, or PACKAGE/CLASS for an explicit broadcast to one receiver.
+            var component = args[0].Split('/', 2);
+            var intent = component.Length == 2
+                ? new global::Android.Content.Intent().SetComponent(new global::Android.Content.ComponentName(component[0], component[1]))
+                : new global::Android.Content.Intent(args[0]);
             foreach (var pair in args.Skip(1).Select(a => a.Split('=', 2)))
             {
                 if (pair[1].StartsWith("@"))
@@ -385,10 +389,10 @@ namespace Xamarin.Forms.Platform.Android
         void Gps(string[] args)
         {
             var manager = global::Android.Locations.LocationManager.Instance;
-            if (args.FirstOrDefault() == "off")
+            if (args.FirstOrDefault() == "off" || args.FirstOrDefault() == "on")
             {
-                manager.SetFix(null, null);
-                Print("[gps] off");
+                manager.Switch(args[0] == "on");
+                Print("[gps] " + args[0] + ", no position");
                 return;
             }
             manager.SetFix(double.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(args[1], System.Globalization.CultureInfo.InvariantCulture));

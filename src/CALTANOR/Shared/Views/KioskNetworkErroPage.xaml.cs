@@ -39,6 +39,7 @@ namespace CALTANOR.Shared.Views
         {
             if(CrossConnectivity.Current.IsConnected)
             {
+                App.StartMainTimer();
                 Application.Current.MainPage = new NavigationPage(new KioskScanScreen(false, false));
             }
         }
