@@ -100,7 +100,7 @@ namespace CALTANOR.Tests
             // Ana signs in, then is removed: her next badge returns to the PIN page, signed in.
             phone.ActivatePersonal("123456789", "ana.diaz@example.com");
             phone.WaitForPage("OwnBadge");
-            phone.EditData(data => ((JArray)data["Users"]).First(u => (string)u["Id"] == "5942a8ad-4ee9-428b-884e-11d31103b530").Remove());
+            phone.EditData(data => ((JArray)data["Users"]).First(u => (string)u["Id"] == PhoneTests.Ana).Remove());
             phone.Do("tap btnOut");
             phone.ShowUntil("OwnBadge", "0: IN");
             phone.Do("tap btnOut");

@@ -79,7 +79,7 @@ namespace CALTANOR.Tests
             while (!condition())
             {
                 if (DateTime.UtcNow > until)
-                    throw new TimeoutException($"{what} did not happen. Screen:\n{string.Join("\n", _screen.TakeLast(40))}\nLog:\n{Tail(_log.ToString())}");
+                    throw new TimeoutException($"{what} did not happen. Screen:\n{string.Join("\n", _screen.TakeLast(40))}\nLog:\n{Tail(Log)}");
                 Thread.Sleep(250);
             }
         }
@@ -137,7 +137,7 @@ namespace CALTANOR.Tests
                             return _screen[_read++];
                     var left = until - DateTime.UtcNow;
                     if (left <= TimeSpan.Zero || !Monitor.Wait(_screen, left))
-                        throw new TimeoutException($"'{string.Join("' or '", texts)}' not shown. Screen:\n{string.Join("\n", _screen.TakeLast(60))}\nLog:\n{Tail(_log.ToString())}");
+                        throw new TimeoutException($"'{string.Join("' or '", texts)}' not shown. Screen:\n{string.Join("\n", _screen.TakeLast(60))}\nLog:\n{Tail(Log)}");
                 }
             }
         }
@@ -174,7 +174,7 @@ namespace CALTANOR.Tests
                 if (block.Contains(text))
                     return block;
                 if (DateTime.UtcNow > until)
-                    throw new TimeoutException($"'{text}' not on {page}:\n{block}\nLog:\n{Tail(_log.ToString())}");
+                    throw new TimeoutException($"'{text}' not on {page}:\n{block}\nLog:\n{Tail(Log)}");
                 Thread.Sleep(500);
             }
         }

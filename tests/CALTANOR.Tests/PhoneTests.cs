@@ -6,9 +6,9 @@ namespace CALTANOR.Tests
 {
     public class PhoneTests
     {
-        const string Ana = "5942a8ad-4ee9-428b-884e-11d31103b530";
+        internal const string Ana = "5942a8ad-4ee9-428b-884e-11d31103b530";
 
-        internal static Phone Employee()
+        static Phone Employee()
         {
             var phone = new Phone().Launch();
             phone.ActivatePersonal("123456789", "ana.diaz@example.com");

@@ -389,7 +389,7 @@ namespace Xamarin.Forms.Platform.Android
         void Gps(string[] args)
         {
             var manager = global::Android.Locations.LocationManager.Instance;
-            if (args.FirstOrDefault() == "off" || args.FirstOrDefault() == "on")
+            if (args[0] == "off" || args[0] == "on")
             {
                 manager.Switch(args[0] == "on");
                 Print("[gps] " + args[0] + ", no position");
