@@ -1,6 +1,7 @@
 // Stands in for the kiosk's local reader bridge device (barcode/QR scanner, finger-vein reader,
 // RFID card reader behind one WebSocket on 127.0.0.1:8080), which this machine lacks.
-// Wire format follows the app's DeviceService/WebSocketHelper (see shared/notes/device.md §9).
+// Wire format follows the app's src/CALTANOR/Services/DeviceService.cs and
+// src/CALTANOR/Utilities/WebSocketHelper.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,7 +1,7 @@
 // Stand-in for the app's PIN-management service and back-end servers, which can't be had here.
 // One Kestrel host on 127.0.0.1 answers both base URLs of the app: API_PM (PIN management) and
-// API_ENDPOINT (token, user, kiosk and badge routes), as described in shared/notes/api.md and in
-// the app's callers under src/CALTANOR/Services. Answers are computed from the data file (re-read
+// API_ENDPOINT (token, user, kiosk and badge routes), as the app's callers under
+// src/CALTANOR/Services use them. Answers are computed from the data file (re-read
 // when it changes) and from runtime state (pairings, tokens, created workers, SyncIds, Received),
 // which is kept in memory and, when a state file is given, saved after every change.
 using System;

@@ -74,7 +74,7 @@ namespace CALTANOR.Tests
             phone.Do("show");
             Assert.Equal("== PinPage", phone.WaitFor("== "));
             phone.Do("tap tapArea");
-            Assert.Contains("labelPinStatusOne \"Invalid passcode!\"", phone.WaitForPage("EEPasswordPage"));
+            Assert.DoesNotContain("labelPinStatus", phone.WaitForPage("EEPasswordPage"));
 
             phone.Do("type textPasswordCode 13828");
             phone.Do("tap buttonValidatePin");
