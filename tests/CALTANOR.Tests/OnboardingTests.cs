@@ -18,6 +18,16 @@ namespace CALTANOR.Tests
             Assert.Contains("Site access agreement", phone.WaitForPage("KioskAgreemnetPage"));
         }
 
+        /// <summary>A kiosk that onboards by badge, finger and photo, activated.</summary>
+        static Phone RfidOnboardingKiosk()
+        {
+            var phone = new Phone();
+            phone.EditData(data => data["Kiosks"][0]["Config"]["ScanTypes"]["isOnboardingRfid"] = "true");
+            phone.Launch();
+            phone.ActivateKiosk();
+            return phone;
+        }
+
         /// <summary>Agrees and shows the worker's QR code.</summary>
         static void ScanAfterAgreeing(Phone phone, string qr)
         {
@@ -65,10 +75,7 @@ namespace CALTANOR.Tests
         public void A_new_worker_onboards_by_badge_finger_enrolment_and_photo()
         {
             const string kai = "6c7d8e9f-0a1b-4c2d-9e3f-4a5b6c7d8e9f";
-            using var phone = new Phone();
-            phone.EditData(data => data["Kiosks"][0]["Config"]["ScanTypes"]["isOnboardingRfid"] = "true");
-            phone.Launch();
-            phone.ActivateKiosk();
+            using var phone = RfidOnboardingKiosk();
             var photo = Path.Combine(Path.GetDirectoryName(phone.DataFile), "photo.jpg");
             File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4, 5, 6, 7, 8, 0xFF, 0xD9 });
 
@@ -94,10 +101,7 @@ namespace CALTANOR.Tests
         public void Declining_cancelling_existing_workers_failed_enrolments_cancelled_photos_and_revoked_kiosks_end_onboarding()
         {
             const string lea = "7d8e9f0a-1b2c-4d3e-8f4a-5b6c7d8e9f0a";
-            using var phone = new Phone();
-            phone.EditData(data => data["Kiosks"][0]["Config"]["ScanTypes"]["isOnboardingRfid"] = "true");
-            phone.Launch();
-            phone.ActivateKiosk();
+            using var phone = RfidOnboardingKiosk();
 
             StartOnboarding(phone);
             phone.Do("tap buttonDisagree");
