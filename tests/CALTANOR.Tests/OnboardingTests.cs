@@ -102,6 +102,8 @@ namespace CALTANOR.Tests
         {
             const string lea = "7d8e9f0a-1b2c-4d3e-8f4a-5b6c7d8e9f0a";
             using var phone = RfidOnboardingKiosk();
+            // A camera answer with no camera session open is ignored.
+            phone.Do("broadcast com.cytezo.camera.FINISHED");
 
             StartOnboarding(phone);
             phone.Do("tap buttonDisagree");

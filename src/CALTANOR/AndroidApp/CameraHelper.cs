@@ -32,7 +32,7 @@ namespace CALTANOR.AndroidApp
             }
             else
             {
-                _fingerWelcomePage.ReturnToScanScreen();
+                _fingerWelcomePage?.ReturnToScanScreen();
             }
         }
 
@@ -44,7 +44,7 @@ namespace CALTANOR.AndroidApp
             }
             else
             {
-                _fingerWelcomePage.FinishOnboarding(imageData);
+                _fingerWelcomePage?.FinishOnboarding(imageData);
             }
         }
     }

@@ -17,7 +17,7 @@ namespace CALTANOR.AndroidApp
             if (e.OldElement == null)
             {
                 GradientDrawable gd = new GradientDrawable();
-                gd.SetColor(Android.Resource.Color.White);
+                gd.SetColor(Android.Graphics.Color.White);
                 gd.SetStroke(2, Android.Graphics.Color.Silver);
                 Control.SetBackground(gd);
                 Control.TextAlignment = Android.Views.TextAlignment.Center;

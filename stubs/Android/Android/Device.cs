@@ -109,7 +109,14 @@ namespace Android.Graphics
 {
     public struct Color
     {
-        public static readonly Color Silver = new Color();
+        public static readonly Color Silver = new Color(unchecked((int)0xFFC0C0C0));
+        public static readonly Color White = new Color(unchecked((int)0xFFFFFFFF));
+
+        readonly int _argb;
+
+        public Color(int argb) => _argb = argb;
+
+        public static implicit operator int(Color color) => color._argb;
     }
 }
 
@@ -121,17 +128,6 @@ namespace Android.Graphics.Drawables
     {
         public void SetColor(int argb) { }
         public void SetStroke(int width, Android.Graphics.Color color) { }
-    }
-}
-
-namespace Android
-{
-    public static class Resource
-    {
-        public static class Color
-        {
-            public const int White = 17170443;
-        }
     }
 }
 
