@@ -14,10 +14,6 @@ namespace CALTANOR.Interfaces
         Task<Token> GetLastActivateTokenAsync();
 
         void SaveToken(Token token);
-        /// <summary>
-        /// Unlike its siblings, this returns void rather than a Task, so callers cannot await it or
-        /// see its exceptions.
-        /// </summary>
-        void SaveTokenAsync(Token token);
+        Task SaveTokenAsync(Token token);
     }
 }

@@ -119,6 +119,7 @@ namespace CALTANOR.Services
 
             ActivityKiosk ActivityKioskRegister = new ActivityKiosk
             {
+                Id = Guid.NewGuid().ToString(),
                 Event = bagevent,
                 KioskId = kioskId,
                 Latitude = x,
@@ -141,15 +142,13 @@ namespace CALTANOR.Services
                     result = Push(ActivityKioskRegister, badgeKioskOutReq);
                 }
 
-                // Only a row the server accepted is written, through Update with Synchronized set.
-                // A rejected event is not saved by this method.
+                // The row is written either way; one the server did not accept stays unsynced, so
+                // ForceSyncData resends it.
                 if (result == true)
                 {
                     ActivityKioskRegister.Synchronized = true;
-                    _activityKioskRepository.Update(ActivityKioskRegister);
-                    _activityKioskRepository.SaveChanges();
-
                 }
+                _activityKioskRepository.Insert(ActivityKioskRegister);
             }
             catch (Exception ex)
             {

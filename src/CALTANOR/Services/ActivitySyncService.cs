@@ -125,9 +125,8 @@ namespace CALTANOR.Services
                 {
                     try
                     {
-                        // PushActivities is async void, so the semaphore is released before the
-                        // uploads finish, and their exceptions never reach this catch.
-                        PushActivities(ActivitiesToSync.ToList());
+                        // Awaited, so the semaphore is released only after the uploads finish.
+                        await PushActivities(ActivitiesToSync.ToList());
                     }
                     catch (Exception ex)
                     {
@@ -166,7 +165,7 @@ namespace CALTANOR.Services
 
                 try
                 {
-                    PushActivities(ActivitiesToSync.ToList());
+                    await PushActivities(ActivitiesToSync.ToList());
                 }
                 catch (Exception ex)
                 {
@@ -183,7 +182,7 @@ namespace CALTANOR.Services
             }
 
 
-            // The callbacks run after release and do not wait for the fire-and-forget uploads.
+            // The callbacks run after release, once the uploads have finished.
             if (loadIndication != null) loadIndication();
             if (action != null) action();
         }
@@ -192,7 +191,7 @@ namespace CALTANOR.Services
         /// Batches are sent one after another. A failed batch stays unsynced and the remaining
         /// batches are still sent.
         /// </summary>
-        private async void PushActivities(List<Activity> activites)
+        private async Task PushActivities(List<Activity> activites)
         {
             var chunks = SplitListHelper.SplitList(activites, AppConstants.RECORDS_TO_SYNC);
 

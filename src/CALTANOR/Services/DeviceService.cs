@@ -85,14 +85,23 @@ namespace CALTANOR.Services
                     Console.WriteLine(stringResult + "\n");
                     Console.WriteLine("******************************\n");
 
-                    DeviceResponse deviceResponse = JsonConvert.DeserializeObject<DeviceResponse>(stringResult);
-                    // The raw text is saved to the log database before dispatch. A message that
-                    // deserializes to null is logged but not handled.
-                    logService.SaveLog(Shared.App.defaulDbPath, stringResult);
-
-                    if (deviceResponse != null)
+                    // A message that fails to parse or to dispatch is logged and skipped, so the
+                    // loop goes on with the next one.
+                    try
                     {
-                        DeserializeResponse(deviceResponse);
+                        DeviceResponse deviceResponse = JsonConvert.DeserializeObject<DeviceResponse>(stringResult);
+                        // The raw text is saved to the log database before dispatch. A message that
+                        // deserializes to null is logged but not handled.
+                        logService.SaveLog(Shared.App.defaulDbPath, stringResult);
+
+                        if (deviceResponse != null)
+                        {
+                            DeserializeResponse(deviceResponse);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error(ex, "DeviceService.ReceiveMessage   " + ex.Message);
                     }
                 }
             }, cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);

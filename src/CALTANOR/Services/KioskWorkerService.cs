@@ -308,7 +308,7 @@ namespace CALTANOR.Services
         {
             _tokenService.RenewToken(_deviceId);
 
-            var token = _tokenService.GetLastActivateToken().Hash;
+            var token = _tokenService.GetLastActivateToken()?.Hash;
 
             string signalRUrl = PreferencesHelper<string>.GetAsync("API_ENDPOINT", string.Empty).Result;
 

@@ -62,7 +62,8 @@ namespace CALTANOR.Services
 
                 if (response.Success)
                 {
-                    statusMessage = "Success.";
+                    // Left empty until the token fetch reports its own success or errors.
+                    statusMessage = string.Empty;
                     var tokenResult = GetTokenByDeviceId(deviceId, ref statusMessage);
 
                     return tokenResult;
@@ -146,6 +147,7 @@ namespace CALTANOR.Services
                 return new Token { Hash = string.Empty };
             } else
             {
+                statusMessage = string.Empty;
                 kioskTokenResult = GetTokenByDeviceId(deviceId, ref statusMessage);
                 return kioskTokenResult;    
             }

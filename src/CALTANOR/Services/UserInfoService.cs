@@ -119,11 +119,13 @@ namespace CALTANOR.Services
                         logService.SaveLog(App.defaulDbPath, "[USERINFOSERVICE]  JSON ERROR- " + e.Message);
                     }
 
+                    // Without profile data, as after a failed parse, the stored crew is left as it is.
+                    if (res?.Data == null)
+                        return;
+
                     //Delete registres that don't exist on the json crewWorkers list
                     foreach (DayCrew dayCrew in dayCrewRepository.GetAll())
                     {
-                        // If deserialization failed, res is still the empty response, so res.Data
-                        // may be null here and this loop throws instead of skipping the sync.
                         if (!res.Data.CrewWorkers.Any(x => x.Id.Equals(dayCrew.CrewMemberId)))
                         {
                             dayCrewRepository.RemoveDayCrew(dayCrew);
@@ -300,7 +302,7 @@ namespace CALTANOR.Services
                         if (!string.IsNullOrEmpty(response.Content))
                         {
 
-                            agreedText = res.Data.ToString();
+                            agreedText = Convert.ToString(res.Data);
                         }
                         else
                         {

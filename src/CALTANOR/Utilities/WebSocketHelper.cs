@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Net.WebSockets;
@@ -79,16 +80,17 @@ namespace CALTANOR.Utilities
         public async Task<string> GetMessageAsync()
         {
             var buffer = new ArraySegment<byte>(new byte[4096]);
-            var message = string.Empty;
+            var messageBytes = new List<byte>();
             WebSocketReceiveResult result;
             do
             {
                 // A message can span several receives; each fills at most the 4096-byte buffer,
-                // and the loop runs until EndOfMessage.
+                // and the loop runs until EndOfMessage. The bytes are decoded once at the end, so a
+                // character split across two receives stays whole.
                 result = await client.ReceiveAsync(buffer, cts.Token);
-                var messageBytes = buffer.Skip(buffer.Offset).Take(result.Count).ToArray();
-                message += Encoding.UTF8.GetString(messageBytes);
+                messageBytes.AddRange(buffer.Skip(buffer.Offset).Take(result.Count));
             } while (!result.EndOfMessage);
+            var message = Encoding.UTF8.GetString(messageBytes.ToArray());
             // Binary and close frames give null instead of text.
             return (result.MessageType == WebSocketMessageType.Text) ? message : default;
         }

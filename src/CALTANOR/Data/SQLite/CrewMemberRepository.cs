@@ -14,7 +14,7 @@ namespace CALTANOR.Data.SQLite
     {
         public CrewMemberRepository(string databasePath) : base(databasePath)
         {
-            Create(databasePath);
+            Create(databasePath).Dispose();
         }
 
         public IEnumerable<CrewMember> GetAll()

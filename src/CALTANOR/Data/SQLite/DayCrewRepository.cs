@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CALTANOR.Entities;
 using CALTANOR.Interfaces.Repositories;
+using Microsoft.EntityFrameworkCore;
 
 namespace CALTANOR.Data.SQLite
 {
@@ -15,7 +16,7 @@ namespace CALTANOR.Data.SQLite
         public DayCrewRepository(string databasePath) : base(databasePath)
         {
             path = databasePath;
-            Create(databasePath);
+            Create(databasePath).Dispose();
         }
 
         public IEnumerable<DayCrew> GetAll()
@@ -85,7 +86,7 @@ namespace CALTANOR.Data.SQLite
         public void SaveDayCrewList(IEnumerable<DayCrew> dayCrewList) 
         {
             // The list is copied first so a caller's lazy sequence is enumerated only once; a
-            // failing item is skipped and the rest are still saved.
+            // failing item is skipped, and no longer tracked, so the rest are still saved.
             foreach (var dayCrew in dayCrewList.ToList())
             {
                 try
@@ -94,6 +95,7 @@ namespace CALTANOR.Data.SQLite
                 }
                 catch (Exception)
                 {
+                    Entry(dayCrew).State = EntityState.Detached;
                 }
             }
         }

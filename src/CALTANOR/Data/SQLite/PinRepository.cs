@@ -14,7 +14,7 @@ namespace CALTANOR.Data.SQLite
     {
         public PinRepository(string databasePath) : base(databasePath)
         {
-            Create(databasePath);
+            Create(databasePath).Dispose();
             Database.EnsureCreated();
         }
 
@@ -25,10 +25,9 @@ namespace CALTANOR.Data.SQLite
 
         public bool IsKioskPin() 
         {
-            // Throws when no pin is stored, since pin is then null.
             var pin = Pins.FirstOrDefault();
-            // Codes of up to 8 characters count as kiosk pins; longer ones do not.
-            if (pin.PinCode.Length > 8)
+            // Codes of up to 8 characters count as kiosk pins; longer ones, or no stored pin, do not.
+            if (pin == null || pin.PinCode.Length > 8)
             {
                 return false;
             }

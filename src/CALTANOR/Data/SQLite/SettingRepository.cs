@@ -15,7 +15,7 @@ namespace CALTANOR.Data.SQLite
         /// </summary>
         public SettingRepository(string databasePath) : base(databasePath)
         {
-            Create(databasePath);
+            Create(databasePath).Dispose();
         }
 
         /// <summary>

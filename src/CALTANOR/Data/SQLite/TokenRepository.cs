@@ -14,7 +14,7 @@ namespace CALTANOR.Data.SQLite
     {
         public TokenRepository(string databasePath) : base(databasePath)
         {
-            Create(databasePath);
+            Create(databasePath).Dispose();
         }
 
         public Token GetByTokenId(Guid id)
@@ -60,10 +60,7 @@ namespace CALTANOR.Data.SQLite
             SaveChanges();
         }
 
-        /// <summary>
-        /// Being async void, callers cannot await it and exceptions are not returned to them.
-        /// </summary>
-        public async void SaveTokenAsync(Token token) 
+        public async Task SaveTokenAsync(Token token) 
         {
             if (token.Id == Guid.Empty)
             {

@@ -12,7 +12,7 @@ namespace CALTANOR.Data.SQLite
     {
         public UserKioskRepository(string databasePath) : base(databasePath)
         {
-            Create(databasePath);
+            Create(databasePath).Dispose();
         }
 
         public UserKiosk GetByProfileManageId(string profileManageId) 

@@ -12,7 +12,7 @@ namespace CALTANOR.Data.SQLite
     {
         public VendorForemanRepository(string databasePath) : base(databasePath)
         {
-            Create(databasePath);
+            Create(databasePath).Dispose();
         }
 
         public VendorForeman GetByVendorForemanId(Guid vendorForemanId)

@@ -49,11 +49,10 @@ namespace FentaZa.Core.Services
                         // Update Synced in Local Database to True
                         foreach (FentaZa.Core.Entities.Log Log in logs)
                         {
-                            // The flag changes only on the loaded objects and is never saved, so
-                            // these rows are still returned as unsynced later.
                             Log.Synced = true;
-                            // Save in Database is omited to increase Performance.
                         }
+                        // One save for the whole list, so these rows are not sent again.
+                        _logRepository.SaveChanges();
                     }
                 }
             }

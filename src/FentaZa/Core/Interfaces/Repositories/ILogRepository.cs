@@ -9,5 +9,6 @@ namespace FentaZa.Core.Interfaces.Repositories
     {
         void SaveLog(FentaZa.Core.Entities.Log Log);
         List<FentaZa.Core.Entities.Log> GetLogs();
+        int SaveChanges();
     }
 }

@@ -14,7 +14,7 @@ namespace FentaZa.Core.CALTANOR.Data.SQLite
         public LogRepository(string databasePath) : base(databasePath)
         {
             // Create is called with the same path the base context uses.
-            CALTANORContext.Create(databasePath);
+            CALTANORContext.Create(databasePath).Dispose();
         }
 
         public List<Log> GetLogs()
