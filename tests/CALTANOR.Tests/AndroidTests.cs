@@ -101,7 +101,7 @@ namespace CALTANOR.Tests
             phone.ActivatePersonal("123456789", "ana.diaz@example.com");
             phone.WaitForPage("OwnBadge");
             phone.EditData(data => ((JArray)data["Users"]).First(u => (string)u["Id"] == PhoneTests.Ana).Remove());
-            phone.Do("tap btnOut");
+            phone.Do("tap btnIn");
             phone.ShowUntil("OwnBadge", "0: IN");
             phone.Do("tap btnOut");
             phone.WaitForPage("PinPage");

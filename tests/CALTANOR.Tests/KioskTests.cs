@@ -144,6 +144,20 @@ namespace CALTANOR.Tests
         }
 
         [Fact]
+        public void After_an_error_a_primary_scan_kiosk_shows_every_method_for_ten_seconds_then_only_the_primary()
+        {
+            using var phone = new Phone();
+            phone.EditData(data => data["Kiosks"][0]["Config"]["PrimaryScan"] = "QR Code Scan");
+            phone.Launch();
+            Assert.DoesNotContain("imgFinger", phone.ActivateKiosk());
+
+            phone.Do("qr-bad");
+            phone.WaitForPage("KioskErrorScreen");
+            Assert.Contains("imgFinger", phone.WaitForPage("KioskScanScreen", 20));
+            Assert.DoesNotContain("imgFinger", phone.ShowUntil("KioskScanScreen", "Please scan your QR code", 20));
+        }
+
+        [Fact]
         public void A_kiosk_outside_its_company_network_shows_the_network_error()
         {
             using var phone = new Phone();

@@ -40,17 +40,20 @@ namespace CALTANOR.Tests
             using var phone = Employee();
 
             phone.Do("gps 25.76 -80.19");
-            phone.Do("tap btnOut");
-            phone.ShowUntil("OwnBadge", "0: IN");
             phone.Do("tap btnIn");
+            phone.ShowUntil("OwnBadge", "0: IN");
+            phone.Do("tap btnOut");
             Assert.Contains("(Yellow)", phone.ShowUntil("OwnBadge", "1: "));
 
+            // Two quick pulls: the second waits for the first's upload and sends nothing again.
+            phone.Do("refresh listData");
             phone.Do("refresh listData");
             phone.WaitUntil(() => phone.Server.Received.Count(r => r.Kind == "activity") == 2, "the activity sync");
             Assert.Contains(phone.Server.Received, r => r.Kind == "activity" && r.Fields["Event"] == "10" && r.Fields["UserId"] == Ana && r.Fields["Latitude"] == "25.76");
             Assert.Contains(phone.Server.Received, r => r.Kind == "activity" && r.Fields["Event"] == "20" && r.Fields["Longitude"] == "-80.19");
             phone.Do("refresh listData");
             Assert.DoesNotContain("(Yellow)", phone.ShowUntil("OwnBadge", "(White)"));
+            Assert.Equal(2, phone.Server.Received.Count(r => r.Kind == "activity"));
         }
 
         [Fact]
@@ -74,6 +77,11 @@ namespace CALTANOR.Tests
             phone.Do("answer Yes");
             phone.Do("show");
             Assert.Equal("== OwnBadge", phone.WaitForFirst(new[] { "[android] opened", "== OwnBadge" }));
+
+            // After the warning the buttons keep their captions, so badging in with a fix records In.
+            phone.Do("gps 25.76 -80.19");
+            phone.Do("tap btnIn");
+            phone.ShowUntil("OwnBadge", "0: IN");
             phone.Do("gps off");
 
             phone.EditData(data => ((JArray)data["Users"]).First(u => (string)u["Id"] == Ana).Remove());
@@ -110,6 +118,10 @@ namespace CALTANOR.Tests
 
             phone.Do("tap btnEditDayCrew");
             phone.WaitForPage("DayCrewListPage");
+            phone.Server.BackEndDown = true;
+            phone.Do("tap btnForceSync");
+            phone.ShowUntil("DayCrewListPage", "Sync failed. Check your connection and try again.");
+            phone.Server.BackEndDown = false;
             phone.Do("tap btnForceSync");
             phone.ShowUntil("DayCrewListPage", "2: Park, Dina | [on]");
             phone.Do("toggle listData 1");

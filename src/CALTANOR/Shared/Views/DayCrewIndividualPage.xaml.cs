@@ -267,10 +267,11 @@ namespace CALTANOR.Shared.Views
             // ShowWarning can touch controls.
             worker.RunWorkerCompleted += (object snder, RunWorkerCompletedEventArgs args) =>
             {
-                if (islocationServiceIsMandatory)
+                // A check that threw counts as mandatory with no fix, so no badge is saved.
+                if (islocationServiceIsMandatory || args.Error != null)
                 {
-                    // Coordinates of 0,0 are treated as "no fix". A fix with only one of them at
-                    // zero is still accepted, because both must be nonzero.
+                    // A coordinate of exactly zero on either axis counts as "no fix"; both must be
+                    // nonzero for the badge to be saved.
                     if (location.X != 0 && location.Y != 0)
                     {
                         PerformBadge(location);
@@ -342,7 +343,7 @@ namespace CALTANOR.Shared.Views
         /// </summary>
         private async void ShowWarning(Coordinates location)
         {
-            if(location.X == 0 && location.Y == 0)
+            if(location.X == 0 || location.Y == 0)
             {
                 var CancelText = L10N.Localize("Warning");
                 var actionBtn1 = L10N.Localize("Yes");
@@ -607,20 +608,22 @@ namespace CALTANOR.Shared.Views
         /// <summary>
         /// Sync runs on its own thread so the server calls stay off the UI thread. Both lists are
         /// replaced with new empty collections first: LoadList only appends, so reusing them would
-        /// add every row twice. Save and Cancel stay disabled until LoadList turns them back on.
+        /// add every row twice. They are unbound while LoadList fills them off the UI thread.
+        /// Sync, Save and Cancel stay disabled until LoadList turns them back on.
         /// </summary>
         private void ForceSyncHandle_Clicked(object sender, EventArgs e)
         {
             btnForceSync.Text = L10N.Localize("SYNCING");
+            btnForceSync.IsEnabled = false;
             labelForceSync.IsVisible = false;
             labelForceSync.Text = string.Empty;
             btnSave.IsEnabled = false;
             btnCancel.IsEnabled = false;
 
             dayCrewList = new ObservableCollection<DayCrewView>();
-            listSelected.ItemsSource = dayCrewList;
+            listSelected.ItemsSource = null;
             dayCrewAvailableList = new ObservableCollection<DayCrewView>();
-            listData.ItemsSource = dayCrewAvailableList;
+            listData.ItemsSource = null;
 
             // LoadList runs after ForceSync even when the sync failed or the page was replaced, so
             // the lists are always rebuilt from what the local repositories hold.

@@ -127,7 +127,6 @@ namespace CALTANOR.Shared.Views
 				btnSave.IsVisible = true;
 				btnCancel.IsVisible = true;
 				labelYourself.IsVisible = true;
-				labelForceSync.IsVisible = false;
 
 				if (allSelected)
 				{
@@ -144,6 +143,7 @@ namespace CALTANOR.Shared.Views
 				listData.ItemsSource = dayCrewList;
 				listData.IsVisible = true;
 				actIndicator.IsVisible = false;
+				actIndicatorFoceSync.IsRunning = false;
 				btnForceSync.Text = L10N.Localize("SYNCLIST");
 				btnForceSync.IsEnabled = true;
 			});
@@ -256,12 +256,13 @@ namespace CALTANOR.Shared.Views
 			btnCancel.IsVisible = false;
 			checkSelectAll.IsEnabled = false;
 
+			// The new collection stays unbound while LoadData fills it on the worker thread.
 			dayCrewList = new ObservableCollection<DayCrewView>();
-			listData.ItemsSource = dayCrewList;
+			listData.ItemsSource = null;
 
 			// The sync and the reload block, so they run on a separate thread to keep the UI
 			// responsive. LoadData still runs after a failed sync or a page redirect, and then it
-			// reloads from the local repositories.
+			// reloads from the local repositories, leaving a failure message shown.
 			var thread = new Thread(t =>
 			{
 				ForceSync().Wait();

@@ -555,7 +555,7 @@ namespace CALTANOR.Shared.Views
 
         /// <summary>
         /// Re-enables the controls and restores the original button caption. If the user agrees, it
-        /// opens the platform location settings. This only happens when both coordinates are 0.
+        /// opens the platform location settings. This happens when either coordinate is 0.
         /// </summary>
         private async void ShowWarning(Coordinates location, string text)
         {
@@ -564,7 +564,7 @@ namespace CALTANOR.Shared.Views
             var noText = L10N.Localize("No");
             var warningText = L10N.Localize("Warning");
 
-            if (location.X == 0 && location.Y == 0)
+            if (location.X == 0 || location.Y == 0)
             {
                 bool answer = await DisplayAlert(warningText, cannotPerformAction, yesText, noText);
 

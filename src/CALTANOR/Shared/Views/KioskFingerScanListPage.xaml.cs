@@ -52,6 +52,8 @@ namespace CALTANOR.Shared.Views
 
         void btnCancel_Clicked(object sender, EventArgs e)
         {
+            // The next scan list starts from its first step again.
+            counter = 0;
             // The page switch and fingerprint shutdown are queued together on the main thread,
             // page first.
             Device.BeginInvokeOnMainThread(() =>

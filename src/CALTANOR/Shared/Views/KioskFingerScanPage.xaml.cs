@@ -124,11 +124,12 @@ namespace CALTANOR.Shared.Views
         }
 
         /// <summary>
-        /// Cancel returns to the scan screen; the timer's ScanHandled flag is not set, so the
-        /// timeout can still replace the root page later.
+        /// Cancel returns to the scan screen and sets ScanHandled, so the timeout does not
+        /// replace the root page later.
         /// </summary>
         private void btnCancel_Clicked(object sender, EventArgs e)
         {
+            ScanHandled = true;
             Device.BeginInvokeOnMainThread(() =>
             {
                 Application.Current.MainPage = new NavigationPage(new KioskScanScreen(false, false));

@@ -83,8 +83,10 @@ namespace CALTANOR.Shared.Views
 
 				this.EnableKioskScanScreenType(kioskSettings.ScanTypes);
 
-				// Returning false makes the timer fire once. GoToScanScreen is still false at that
-				// point only if no QR scan has happened, because the barcode handler clears it.
+				// Returning false makes the timer fire once. GoToScanScreen is still true at that
+				// point only if a primary scan is set and no scan has happened, because the scan
+				// handlers clear it.
+				GoToScanScreen = kioskSettings.IsPrimaryScanSet;
 				Device.StartTimer(TimeSpan.FromSeconds(10), () =>
 				{
 					if (GoToScanScreen)

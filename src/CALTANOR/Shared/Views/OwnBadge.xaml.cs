@@ -121,7 +121,8 @@ namespace CALTANOR.Shared.Views
             };
 
             worker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs args) => {
-                if (islocationServiceIsMandatory)
+                // A check that threw counts as mandatory with no fix, so the badge is not recorded.
+                if (islocationServiceIsMandatory || args.Error != null)
                 {
                     // A coordinate of exactly zero on either axis counts as no fix. A
                     // mandatory-location badge then goes to the warning instead of being recorded.
@@ -181,13 +182,13 @@ namespace CALTANOR.Shared.Views
             var yes = L10N.Localize("Yes");
             var no = L10N.Localize("No");
 
-            if (location.X == 0 && location.Y == 0)
+            if (location.X == 0 || location.Y == 0)
             {
-                // The buttons come back only after the user answers. Their "Sending..." text stays
-                // until UpdateButtonStatus runs again.
+                // The buttons, with their captions, come back only after the user answers.
                 var answer = await this.DisplayAlert(warning, description, yes, no);
                 btnIn.IsEnabled = true;
                 btnOut.IsEnabled = true;
+                UpdateButtonStatus();
 
                 if (answer)
                 {
@@ -311,12 +312,12 @@ namespace CALTANOR.Shared.Views
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                btnIn.Text = l10Nbadgeout;
+                btnIn.Text = l10Nbadgein;
                 btnIn.BackgroundColor = Color.FromHex("#DC6D0E");
                 btnIn.TextColor = Color.White;
                 btnIn.IsEnabled = true;
 
-                btnOut.Text = l10Nbadgein;
+                btnOut.Text = l10Nbadgeout;
                 btnOut.BackgroundColor = Color.FromHex("#14C190");
                 btnOut.TextColor = Color.White;
                 btnOut.IsEnabled = true;
